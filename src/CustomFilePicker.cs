@@ -62,7 +62,7 @@ public static class CustomFilePicker
         using var folderDialog = new FolderBrowserDialog
         {
             Description = "Ordner mit dem Bild auswählen",
-            InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures)
+            SelectedPath = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures)
         };
 
         var result = folderDialog.ShowDialog(owner);

@@ -9,10 +9,9 @@ public class CustomPlatformTests : AppFilesTest
     [Fact]
     public void Detector_chooses_the_best_exe_and_passes_over_setups_and_uninstallers()
     {
-        var root = "/Program Files";
-        var created = !Directory.Exists(root);
         var pattern = "AmGame" + Guid.NewGuid().ToString("N").Substring(0, 6);
-        var dir = Path.Combine(root, "Studio " + pattern);
+        var dir = Path.Combine("/Program Files", "Studio " + pattern);
+        var made = Support.FirstMissingFolder(dir);
         try
         {
             Directory.CreateDirectory(dir);
@@ -28,7 +27,7 @@ public class CustomPlatformTests : AppFilesTest
             Assert.Equal(best, CustomPlatformDetector.TryFind(pattern.ToLowerInvariant()));
             Assert.Null(CustomPlatformDetector.TryFind(" "));
         }
-        finally { Directory.Delete(created ? root : dir, true); }
+        finally { Directory.Delete(made, true); }
     }
 
     [Fact]

@@ -13,16 +13,15 @@ public class LauncherDetectionTests
     [Fact]
     public void Probe_finds_the_newest_versioned_client()
     {
-        var discord = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Discord");
-        var created = !Directory.Exists(discord);
-        var app = Path.Combine(discord, "app-0.0.999");
+        var app = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Discord", "app-0.0.999");
+        var made = Support.FirstMissingFolder(app);
         try
         {
             Directory.CreateDirectory(app);
             File.WriteAllText(Path.Combine(app, "Discord.exe"), "");
             Assert.Equal(Path.Combine(app, "Discord.exe"), Launcher("discord").DetectInstallPath());
         }
-        finally { Directory.Delete(created ? discord : app, true); }
+        finally { Directory.Delete(made, true); }
     }
 
     [Fact]
@@ -30,10 +29,11 @@ public class LauncherDetectionTests
     {
         using var tmp = new TempDir();
         var exe = tmp.File("ts3client_win64.exe");
+        var made = Support.FirstMissingKey(@"Software\TeamSpeak 3 Client");
         using (var key = Registry.CurrentUser.CreateSubKey(@"Software\TeamSpeak 3 Client"))
             key.SetValue("", tmp.Path);
         try { Assert.Equal(Unix(exe), Unix(Launcher("teamspeak").DetectInstallPath())); }
-        finally { Registry.CurrentUser.DeleteSubKeyTree(@"Software\TeamSpeak 3 Client"); }
+        finally { Registry.CurrentUser.DeleteSubKeyTree(made); }
     }
 
     [Fact]
@@ -53,6 +53,7 @@ public class LauncherDetectionTests
         var icon = tmp.File("bnet/Battle.net.exe");
         var located = tmp.File("hoyo/launcher.exe");
         const string uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+        var made = Support.FirstMissingKey(uninstall + @"\AmTestBnet");
         using (var key = Registry.CurrentUser.CreateSubKey(uninstall + @"\AmTestBnet"))
         {
             key.SetValue("DisplayName", "Battle.net");
@@ -70,8 +71,8 @@ public class LauncherDetectionTests
         }
         finally
         {
-            Registry.CurrentUser.DeleteSubKeyTree(uninstall + @"\AmTestBnet");
             Registry.CurrentUser.DeleteSubKeyTree(uninstall + @"\AmTestHoyo");
+            Registry.CurrentUser.DeleteSubKeyTree(made);
         }
     }
 
@@ -80,13 +81,14 @@ public class LauncherDetectionTests
     {
         const string packages = @"Software\Classes\Local Settings\Software\Microsoft\Windows\CurrentVersion\AppModel\Repository\Packages";
         const string package = packages + @"\Microsoft.GamingApp_2410.1001.5.0_x64__8wekyb3d8bbwe";
+        var made = Support.FirstMissingKey(package);
         Registry.CurrentUser.CreateSubKey(package).Dispose();
         try
         {
             Assert.Equal(@"shell:AppsFolder\Microsoft.GamingApp_8wekyb3d8bbwe!Microsoft.Xbox.App",
                 Launcher("xbox").DetectInstallPath());
         }
-        finally { Registry.CurrentUser.DeleteSubKeyTree(package); }
+        finally { Registry.CurrentUser.DeleteSubKeyTree(made); }
     }
 
     [Fact]

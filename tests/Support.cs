@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.IO;
 using System.Windows.Forms;
+using Microsoft.Win32;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -59,6 +60,25 @@ internal static class Support
     }
 
     public static void MakeExecutable(string file) => Process.Start("chmod", $"+x \"{file}\"")!.WaitForExit();
+
+    /// <summary>The outermost folder of <paramref name="dir"/> not there yet: what a test that makes it removes.</summary>
+    public static string FirstMissingFolder(string dir)
+    {
+        while (!Directory.Exists(Path.GetDirectoryName(dir))) dir = Path.GetDirectoryName(dir)!;
+        return dir;
+    }
+
+    /// <summary>The outermost key of <paramref name="path"/> under HKCU not there yet.</summary>
+    public static string FirstMissingKey(string path)
+    {
+        var parts = path.Split('\\');
+        for (var i = 1; i < parts.Length; i++)
+        {
+            using var key = Registry.CurrentUser.OpenSubKey(string.Join("\\", parts.Take(i)));
+            if (key == null) return string.Join("\\", parts.Take(i));
+        }
+        return path;
+    }
 
     /// <summary>Waits until the stand-in's log has <paramref name="count"/> lines.</summary>
     public static string[] WaitForLog(string log, int count)

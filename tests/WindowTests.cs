@@ -31,10 +31,9 @@ public class WindowTests : AppFilesTest
     [Fact]
     public void Custom_platform_is_added_found_started_and_removed()
     {
-        var root = "/Program Files";
-        var created = !Directory.Exists(root);
         var pattern = "AmGame" + Guid.NewGuid().ToString("N").Substring(0, 6);
-        var dir = Path.Combine(root, pattern);
+        var dir = Path.Combine("/Program Files", pattern);
+        var made = Support.FirstMissingFolder(dir);
         try
         {
             Directory.CreateDirectory(dir);
@@ -58,7 +57,7 @@ public class WindowTests : AppFilesTest
             Assert.Empty(saved.CustomPlatforms);
             Assert.Equal(new[] { "riot" }, saved.RemovedBuiltInPlatformIds);
         }
-        finally { Directory.Delete(created ? root : dir, true); }
+        finally { Directory.Delete(made, true); }
     }
 
     [Fact]

@@ -385,13 +385,14 @@ public sealed class Form1 : Form
             return;
         }
 
-        IProgress<(int Step, int Total, string Title, string Detail)> progress =
-            new Progress<(int Step, int Total, string Title, string Detail)>(s =>
-            {
-                _progress.Maximum = Math.Max(s.Total, 1);
-                _progress.Value = Math.Min(s.Step, _progress.Maximum);
-                _status.Text = $"{s.Title}: {s.Detail}";
-            });
+        // The platforms report between their awaits, which resume on this window's thread.
+        void ShowStep(int step, int total, string title, string detail)
+        {
+            _progress.Maximum = Math.Max(total, 1);
+            _progress.Value = Math.Min(step, _progress.Maximum);
+            _status.Text = $"{title}: {detail}";
+        }
+
         LoginOutcome outcome;
         try
         {
@@ -401,7 +402,7 @@ public sealed class Form1 : Form
                 Account = account,
                 InstallPath = path,
                 Session = platform.SessionScope.Length > 0 ? account.Session : null,
-                Report = (step, total, title, detail) => progress.Report((step, total, title, detail)),
+                Report = ShowStep,
                 Ct = _closing.Token
             });
         }

@@ -17,6 +17,9 @@ public sealed class SteamPlatform : IGamePlatform
         UninstallNames = ["Steam"]
     });
 
+    /// <summary>
+    /// Takes the owner as CustomPlatform does; the sign-in runs on the command line and shows nothing itself.
+    /// </summary>
     public SteamPlatform(Control owner) { }
 
     public string Id => _client.Id;

@@ -46,13 +46,7 @@ public sealed class RiotClientEngine
     }
 
     public Process? Start(string installPath, string product) =>
-        Process.Start(new ProcessStartInfo
-        {
-            FileName = installPath,
-            Arguments = $"--launch-product={product} --launch-patchline=live",
-            UseShellExecute = false,
-            WorkingDirectory = Path.GetDirectoryName(installPath)
-        });
+        ClientProcess.Start(installPath, $"--launch-product={product} --launch-patchline=live");
 
     /// <summary>
     /// Mit Session: Client beenden, Session schreiben, Spiel starten. Ohne: Client starten,

@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.IO;
 
 namespace Accountmanager.Platforms;
 
@@ -47,7 +46,7 @@ public sealed class SteamPlatform : IGamePlatform
 
         request.Ct.ThrowIfCancellationRequested();
         request.Report(1, 2, "Steam beenden", "steam.exe -shutdown");
-        using (var shutdown = Start(request.InstallPath, "-shutdown"))
+        using (var shutdown = ClientProcess.Start(request.InstallPath, "-shutdown"))
             await Task.Run(() => shutdown?.WaitForExit(30000), request.Ct);
         // Der Befehl endet vor dem laufenden Steam; erst wenn es weg ist, nimmt ein Neustart -login an.
         for (var i = 0; i < 30 && Process.GetProcessesByName("steam").Length > 0; i++)
@@ -55,18 +54,9 @@ public sealed class SteamPlatform : IGamePlatform
 
         request.Ct.ThrowIfCancellationRequested();
         request.Report(2, 2, "Steam starten", $"Anmeldung als {account.Username}");
-        Start(request.InstallPath, $"-login {Quote(account.Username)} {Quote(account.Password)}");
+        ClientProcess.Start(request.InstallPath, $"-login {Quote(account.Username)} {Quote(account.Password)}");
         return LoginOutcome.Success($"Steam startet mit {account.Username}.");
     }
-
-    private static Process? Start(string installPath, string arguments) =>
-        Process.Start(new ProcessStartInfo
-        {
-            FileName = installPath,
-            Arguments = arguments,
-            UseShellExecute = false,
-            WorkingDirectory = Path.GetDirectoryName(installPath)
-        });
 
     private static string Quote(string value) => "\"" + value.Replace("\"", "\\\"") + "\"";
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing.Drawing2D;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -27,7 +26,7 @@ public static class CustomFilePicker
         // Written only by the worker thread; reading it after Join makes the write visible.
         string? picked = null;
 
-        AppLogger.Log($"CustomFilePicker: launching dedicated STA thread for dialog...");
+        AppLogger.Log("CustomFilePicker: launching dedicated STA thread for dialog...");
         var thread = new Thread(() =>
         {
             try

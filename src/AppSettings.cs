@@ -186,9 +186,8 @@ public class AppSettings
         if (!Uri.TryCreate(built, UriKind.Absolute, out var uri))
             return null;
 
-        var kind = uri.Scheme;
         // Only web links get through; file:, javascript: and other schemes return null.
-        if (kind is not ("http" or "https"))
+        if (uri.Scheme is not ("http" or "https"))
             return null;
 
         // AbsoluteUri gives the normalized, escaped form of the URI instead of the raw built

@@ -106,15 +106,15 @@ public static class CustomPlatformMigration
         var platforms = moved.Count == 1
             ? moved[0].DisplayName
             : string.Join(", ", moved.Take(moved.Count - 1).Select(m => m.DisplayName)) + " und " + moved[^1].DisplayName;
-        var schluss = moved.Sum(m => m.Accounts);
+        var accounts = moved.Sum(m => m.Accounts);
         var steht = moved.Count == 1 ? "ist jetzt eingebaut" : "sind jetzt eingebaut";
         // The count decides the wording, e.g. two platforms with 3 and 2 accounts give "5 Accounts
         // sind umgezogen."
-        var folge = schluss switch
+        var folge = accounts switch
         {
             0 => moved.Count == 1 ? "dein eigener Eintrag dafür ist weg." : "deine eigenen Einträge dafür sind weg.",
             1 => "ein Account ist umgezogen.",
-            _ => $"{schluss} Accounts sind umgezogen.",
+            _ => $"{accounts} Accounts sind umgezogen.",
         };
         return $"{platforms} {steht} - {folge}";
     }
